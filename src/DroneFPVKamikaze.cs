@@ -534,13 +534,13 @@ GTA.UI.Screen.ShowSubtitle(
         // degrees centred on its direction.
         heading = (heading + 360) % 360;
         if (heading >= 337.5 || heading < 22.5) return "N";
-        else if (heading >= 22.5 && heading < 67.5) return "NE";
-        else if (heading >= 67.5 && heading < 112.5) return "E";
-        else if (heading >= 112.5 && heading < 157.5) return "SE";
+        else if (heading >= 22.5 && heading < 67.5) return "NW";
+        else if (heading >= 67.5 && heading < 112.5) return "W";
+        else if (heading >= 112.5 && heading < 157.5) return "SW";
         else if (heading >= 157.5 && heading < 202.5) return "S";
-        else if (heading >= 202.5 && heading < 247.5) return "SW";
-        else if (heading >= 247.5 && heading < 292.5) return "W";
-        else return "NW";
+        else if (heading >= 202.5 && heading < 247.5) return "SE";
+        else if (heading >= 247.5 && heading < 292.5) return "E";
+        else return "NE";
     }
 
     // ----------------------------------------------------------
