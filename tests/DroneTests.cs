@@ -192,10 +192,9 @@ public class DroneTests
         double seconds = Run(20, () => World.Log.Contains("Delete #2"));
         Assert.InRange(seconds, 14, 19);
         Assert.Contains("PLAY_SOUND_FRONTEND(-1, \"Beep_Red\", \"DLC_HEIST_HACKING_SNAKE_SOUNDS\", True)", World.Log);
-        InOrder("SHAKE_CAM(1, \"SMALL_EXPLOSION_SHAKE\", 1.5)", "SET_TIME_SCALE(0.2)");
         Assert.StartsWith("AddExplosion(Rocket, ", World.Log[World.Log.IndexOf("SET_TIME_SCALE(0.2)") + 1]);
-        InOrder("SET_TIME_SCALE(0.2)", "SET_TIME_SCALE(1)", "RENDER_SCRIPT_CAMS(False, False, 0, True, False, 0)",
-            "FREEZE_ENTITY_POSITION(1, False)", "Delete #2");
+        InOrder("SHAKE_CAM(1, \"SMALL_EXPLOSION_SHAKE\", 1.5)", "SET_TIME_SCALE(0.2)", "SET_TIME_SCALE(1)",
+            "RENDER_SCRIPT_CAMS(False, False, 0, True, False, 0)", "FREEZE_ENTITY_POSITION(1, False)", "Delete #2");
     }
 
     [Fact]
