@@ -477,9 +477,8 @@ World.GetGroundHeight(dronePos, out groundZ, GetGroundHeightMode.Normal);
 float altitude = dronePos.Z - groundZ;
 
 // Coordenadas y altitud
-GTA.UI.Screen.ShowSubtitle(
-    $"X:{dronePos.X:0.0} Y:{dronePos.Y:0.0} Z:{dronePos.Z:0.0} Alt:{altitude:0.0} m",
-    1000);
+string hudText =
+    $"X:{dronePos.X:0.0} Y:{dronePos.Y:0.0} Z:{dronePos.Z:0.0} Alt:{altitude:0.0} m";
 
         // Animación de velocidad
         displayedSpeed += (droneSpeed - displayedSpeed) * delta * 5f;
@@ -510,22 +509,22 @@ GTA.UI.Screen.ShowSubtitle(
             filledSpeedHeight/(float)screenHeight,
             0,200,255,255);
 
-        // Each ShowSubtitle call replaces the previous one, so within a tick only the last
-        // subtitle (night mode text) is left visible.
-        GTA.UI.Screen.ShowSubtitle($"Velocidad: {displayedSpeed*3.6f:0} km/h", 1000);
+        // Each ShowSubtitle call replaces the previous one, so the HUD lines go into one
+        // subtitle, a line each (~n~).
+        hudText += $"~n~Velocidad: {displayedSpeed*3.6f:0} km/h";
 
         // --- Brújula ---
         float heading = Function.Call<float>(Hash.GET_ENTITY_HEADING, drone.Handle);
         string compassDirection = GetCardinalDirection(heading);
 
-        GTA.UI.Screen.ShowSubtitle("Dirección: " + compassDirection, 1000);
+        hudText += "~n~Dirección: " + compassDirection;
 
         // --- Vista Normal/Noche ---
         string nightMode = nightVisionActive ? "NOCHE" : "NORMAL";
         System.Drawing.Color modeColor = nightVisionActive ? System.Drawing.Color.Lime : System.Drawing.Color.Gray;
 
         Function.Call(Hash.DRAW_RECT, 640f/screenWidth, 50f/screenHeight, 200f/screenWidth, 30f/screenHeight, modeColor.R, modeColor.G, modeColor.B, 180);
-        GTA.UI.Screen.ShowSubtitle(nightMode, 1000);
+        GTA.UI.Screen.ShowSubtitle(hudText + "~n~" + nightMode, 1000);
     }
 
     private string GetCardinalDirection(float heading)

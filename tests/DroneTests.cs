@@ -60,7 +60,10 @@ public class DroneTests
         }
     }
 
-    static string LastSubtitle(string start) => World.Log.Last(line => line.StartsWith("subtitle: " + start));
+    // Each subtitle replaces the one before; its lines are split at the game's ~n~.
+    static List<string[]> Subtitles() =>
+        World.Log.Where(line => line.StartsWith("subtitle: "))
+            .Select(line => line.Substring(10).Split(new[] { "~n~" }, StringSplitOptions.None)).ToList();
 
     [Fact]
     public void GLaunchesTheDroneAheadOfTheFrozenPlayerWithItsCamera()
@@ -136,13 +139,14 @@ public class DroneTests
     {
         Press("G");
         Press("U");
-        InOrder("SET_NIGHTVISION(True)", "ticker: Vista NOCTURNA activada", "subtitle: NOCHE");
+        InOrder("SET_NIGHTVISION(True)", "ticker: Vista NOCTURNA activada");
+        Assert.Equal("NOCHE", Subtitles().Last()[3]);
         Near(new[] { 0, 255, 0, 180f }, Calls("DRAW_RECT").Last().Skip(4));
 
         World.Log.Clear();
         Press("U");
-        InOrder("SET_NIGHTVISION(False)", "ticker: Vista NORMAL", "subtitle: NORMAL");
-        Assert.DoesNotContain("subtitle: NOCHE", World.Log);
+        InOrder("SET_NIGHTVISION(False)", "ticker: Vista NORMAL");
+        Assert.All(Subtitles(), shown => Assert.Equal("NORMAL", shown[3]));
     }
 
     [Fact]
@@ -155,11 +159,13 @@ public class DroneTests
         // The filled bar is cast down to whole pixels from a battery a moment under 60.
         Assert.InRange(rects[1][2] * 1280, 299 - 0.01f, 300 + 0.01f);
         Near(new[] { 0, 128, 0, 255f }, rects[1].Skip(4));
-        Assert.Equal("subtitle: X:0.0 Y:2.0 Z:2.0 Alt:2.0 m", LastSubtitle("X:"));
+        // The last subtitle is what stays on screen, and it holds every line of the HUD.
+        string[] shown = Subtitles().Last();
+        Assert.Equal(new[] { "X:0.0 Y:2.0 Z:2.0 Alt:2.0 m", "Dirección: N", "NORMAL" }, shown.Where((line, i) => i != 1));
+        Assert.StartsWith("Velocidad: ", shown[1]);
 
         Run(1.5);
-        List<int> kmh = World.Log.Where(line => line.StartsWith("subtitle: Velocidad: "))
-            .Select(line => int.Parse(line.Split(' ')[2])).ToList();
+        List<int> kmh = Subtitles().Select(lines => int.Parse(lines[1].Split(' ')[1])).ToList();
         Assert.Equal(kmh.OrderBy(value => value), kmh);
         Assert.Equal(64, kmh.Last());
     }
@@ -170,11 +176,11 @@ public class DroneTests
         Press("G");
         for (int i = 0; i < 6; i++)
             Press("Left");
-        Assert.Equal("subtitle: Dirección: W", LastSubtitle("Dirección"));
+        Assert.Equal("Dirección: W", Subtitles().Last()[2]);
 
         for (int i = 0; i < 9; i++)
             Press("Right");
-        Assert.Equal("subtitle: Dirección: NE", LastSubtitle("Dirección"));
+        Assert.Equal("Dirección: NE", Subtitles().Last()[2]);
     }
 
     [Fact]
