@@ -523,7 +523,7 @@ string hudText =
         string nightMode = nightVisionActive ? "NOCHE" : "NORMAL";
         System.Drawing.Color modeColor = nightVisionActive ? System.Drawing.Color.Lime : System.Drawing.Color.Gray;
 
-        Function.Call(Hash.DRAW_RECT, 640f/screenWidth, 50f/screenHeight, 200f/screenWidth, 30f/screenHeight, modeColor.R, modeColor.G, modeColor.B, 180);
+        Function.Call(Hash.DRAW_RECT, centerX/(float)screenWidth, 50f/screenHeight, 200f/screenWidth, 30f/screenHeight, modeColor.R, modeColor.G, modeColor.B, 180);
         GTA.UI.Screen.ShowSubtitle(hudText + "~n~" + nightMode, 1000);
     }
 
