@@ -192,7 +192,7 @@ else
         Function.Call(Hash.CLEAR_TIMECYCLE_MODIFIER);
 
         Function.Call(Hash.FREEZE_ENTITY_POSITION,
-    Game.Player.Character.Handle,
+    player.Handle,
     false
 );
 
